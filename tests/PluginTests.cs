@@ -122,7 +122,7 @@ public class PluginTests {
     }
 
     [Fact]
-    public void LogsOnlyInDebug() {
+    public void LogsInDebugAndErrorsAlways() {
         TextWriter console = Console.Out;
         StringWriter output = new();
         Console.SetOut(output);
@@ -134,6 +134,6 @@ public class PluginTests {
         }
         Loader.enableDebug = false;
         Console.SetOut(console);
-        Assert.Equal("[TooManyDamage] [Log] : a|[TooManyDamage] [Warn] : b|[TooManyDamage] [Error] : c|", output.ToString().Replace(Environment.NewLine, "|"));
+        Assert.Equal("[TooManyDamage] [Error] : c|[TooManyDamage] [Log] : a|[TooManyDamage] [Warn] : b|[TooManyDamage] [Error] : c|", output.ToString().Replace(Environment.NewLine, "|"));
     }
 }

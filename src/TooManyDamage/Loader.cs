@@ -97,8 +97,8 @@ internal class Loader : BaseUnityPlugin {
         }
     }
     /// <summary>
-    /// All three log methods print only when enableDebug is true. That flag starts false, so
-    /// nothing is written by default.
+    /// Log and LogWarning print only when enableDebug is true, which starts false. LogError
+    /// always prints, so that a failed load is seen.
     /// </summary>
     public static void Log(String message) {
         if(enableDebug) Debug.Log($"[{modName}] [Log] : {message}");
@@ -107,6 +107,6 @@ internal class Loader : BaseUnityPlugin {
         if(enableDebug) Debug.LogWarning($"[{modName}] [Warn] : {message}");
     }
     public static void LogError(String message) {
-        if(enableDebug) Debug.LogError($"[{modName}] [Error] : {message}");
+        Debug.LogError($"[{modName}] [Error] : {message}");
     }
 }
